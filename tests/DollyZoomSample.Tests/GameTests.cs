@@ -33,7 +33,6 @@ namespace DollyZoomSample.Tests
 
         static DollyZoomSample Start()
         {
-            Hold();
             DollyZoomSample game = new DollyZoomSample();
             game.RunOneFrame();
             return game;
