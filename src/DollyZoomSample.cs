@@ -86,10 +86,10 @@ namespace DollyZoomSample
             HandleInput(gameTime);
 
             float h = targetDistance * (float)Math.Atan(MathHelper.ToRadians(90));
-            // Algebraically h / tan(fieldOfView), so distance shrinks as the lens widens and the
-            // target keeps its on-screen size. At 45° tan is 1 and the distance equals h, about
-            // 100.4.
-            cameraDistance = h / (2 * (float)Math.Tan(fieldOfView) / 2f);
+            // The view is h high at the look-at point whatever the angle, so distance shrinks as
+            // the lens widens and the target keeps its on-screen size. At 45° the distance is
+            // about 121.2.
+            cameraDistance = h / (2 * (float)Math.Tan(fieldOfView / 2f));
 
             // The camera sits on the negative X axis at height 50, looking along +X toward the
             // models.

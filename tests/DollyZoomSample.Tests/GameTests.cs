@@ -48,13 +48,14 @@ namespace DollyZoomSample.Tests
         }
 
         /// <summary>
-        /// The camera distance follows the angle, and both matrices were rebuilt from them.
+        /// The camera distance keeps the view H high at the look-at point, so the target keeps its
+        /// size on screen, and both matrices were rebuilt from the angle and the distance.
         /// </summary>
         static void AssertCamera(DollyZoomSample game)
         {
             float fieldOfView = Field<float>(game, "fieldOfView");
             float distance = Field<float>(game, "cameraDistance");
-            Assert.Equal(H / (float)Math.Tan(fieldOfView), distance, 0.01f);
+            Assert.Equal(H, 2 * distance * (float)Math.Tan(fieldOfView / 2), 0.01f);
             Assert.Equal(-distance, Field<Matrix>(game, "view").M43, 0.01f);
             Assert.Equal(1 / (float)Math.Tan(fieldOfView / 2), Field<Matrix>(game, "projection").M22, 0.0001f);
         }
@@ -67,7 +68,7 @@ namespace DollyZoomSample.Tests
                 Assert.NotNull(Field<Model>(game, "dude"));
                 Assert.NotNull(Field<Model>(game, "tank"));
                 Assert.NotNull(Field<Model>(game, "checkeredScene"));
-                Assert.Equal(100.39f, Field<float>(game, "cameraDistance"), 0.01f);
+                Assert.Equal(121.18f, Field<float>(game, "cameraDistance"), 0.01f);
             }
         }
 
